@@ -1,0 +1,205 @@
+using System;
+using System.IO.Ports;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace FireClone
+{
+    public class SettingsDlg : Form
+    {
+        private Label label1;
+
+        private ComboBox ComPortCombo;
+
+        private Button OkBtn;
+
+        private Button CancelBtn;
+
+        public string ComPort;
+
+        private System.ComponentModel.Container components = null;
+
+        private FireCloneConfig fc;
+
+        public SettingsDlg(FireCloneConfig passed_fc)
+        {
+            // If building the form or filling the list throws, the half-built form is disposed
+            // before the exception leaves.
+            bool flag = false;
+            try
+            {
+                this.InitializeComponent();
+                this.fc = passed_fc;
+                this.PopulateComList();
+                flag = true;
+            }
+            finally
+            {
+                if (!flag)
+                {
+                    this.Dispose(true);
+                }
+            }
+        }
+
+        private void DisposeComponents()
+        {
+            if (this.components != null)
+            {
+                System.IDisposable temp1 = this.components;
+                if (temp1 != null)
+                {
+                    temp1.Dispose();
+                }
+            }
+        }
+
+        private void InitializeComponent()
+        {
+            this.label1 = new System.Windows.Forms.Label();
+            this.ComPortCombo = new System.Windows.Forms.ComboBox();
+            this.OkBtn = new System.Windows.Forms.Button();
+            this.CancelBtn = new System.Windows.Forms.Button();
+            this.SuspendLayout();
+            // 
+            // label1
+            // 
+            this.label1.AutoSize = true;
+            System.Drawing.Point temp12 = new System.Drawing.Point(54, 51);
+            this.label1.Location = temp12;
+            this.label1.Name = "label1";
+            System.Drawing.Size temp13 = new System.Drawing.Size(50, 13);
+            this.label1.Size = temp13;
+            this.label1.TabIndex = 0;
+            this.label1.Text = "ComPort:";
+            // 
+            // ComPortCombo
+            // 
+            this.ComPortCombo.FormattingEnabled = true;
+            System.Drawing.Point temp14 = new System.Drawing.Point(110, 48);
+            this.ComPortCombo.Location = temp14;
+            this.ComPortCombo.Name = "ComPortCombo";
+            System.Drawing.Size temp15 = new System.Drawing.Size(108, 21);
+            this.ComPortCombo.Size = temp15;
+            this.ComPortCombo.TabIndex = 1;
+            // 
+            // OkBtn
+            // 
+            this.OkBtn.DialogResult = System.Windows.Forms.DialogResult.OK;
+            System.Drawing.Point temp16 = new System.Drawing.Point(98, 159);
+            this.OkBtn.Location = temp16;
+            this.OkBtn.Name = "OkBtn";
+            System.Drawing.Size temp17 = new System.Drawing.Size(75, 23);
+            this.OkBtn.Size = temp17;
+            this.OkBtn.TabIndex = 2;
+            this.OkBtn.Text = "Ok";
+            this.OkBtn.UseVisualStyleBackColor = true;
+            this.OkBtn.Click += new System.EventHandler(this.OkBtn_Click);
+            // 
+            // CancelBtn
+            // 
+            this.CancelBtn.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            System.Drawing.Point temp18 = new System.Drawing.Point(231, 159);
+            this.CancelBtn.Location = temp18;
+            this.CancelBtn.Name = "CancelBtn";
+            System.Drawing.Size temp19 = new System.Drawing.Size(75, 23);
+            this.CancelBtn.Size = temp19;
+            this.CancelBtn.TabIndex = 3;
+            this.CancelBtn.Text = "Cancel";
+            this.CancelBtn.UseVisualStyleBackColor = true;
+            this.CancelBtn.Click += new System.EventHandler(this.CancelBtn_Click);
+            // 
+            // SettingsDlg
+            // 
+            this.AcceptButton = this.OkBtn;
+            System.Drawing.SizeF temp20 = new System.Drawing.SizeF(6f, 13f);
+            this.AutoScaleDimensions = temp20;
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.CancelButton = this.CancelBtn;
+            System.Drawing.Size temp21 = new System.Drawing.Size(404, 201);
+            this.ClientSize = temp21;
+            this.Controls.Add(this.CancelBtn);
+            this.Controls.Add(this.OkBtn);
+            this.Controls.Add(this.ComPortCombo);
+            this.Controls.Add(this.label1);
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.Name = "SettingsDlg";
+            this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
+            this.Text = "Settings";
+            this.ResumeLayout(false);
+            this.PerformLayout();
+
+        }
+
+        private void PopulateComList()
+        {
+            int index;
+            string str1;
+            string[] portnames = null;
+            int i = 0;
+            try
+            {
+                // If the port list cannot be read, the combo stays empty and nothing is selected.
+                portnames = SerialPort.GetPortNames();                
+            }
+            catch (Win32Exception)
+            {
+                return;
+            }
+            for (index = 0; index < portnames.Length; index++)
+            {
+                str1 = portnames[index];
+                this.ComPortCombo.Items.Add(str1);
+                // Selects the saved port if present; otherwise the first listed port is selected,
+                // since i starts at 0.
+                if (str1 == this.fc.SerialPortName)
+                {
+                    i = this.ComPortCombo.Items.Count - 1;
+                }
+            }
+            // Setting SelectedIndex on an empty list would throw.
+            if (this.ComPortCombo.Items.Count > 0)
+            {
+                this.ComPortCombo.SelectedIndex = i;
+            }
+        }
+
+        private void OkBtn_Click(object sender, EventArgs e)
+        {
+            // With no port selected, ComPort stays as it was; callers must allow for null.
+            if (ComPortCombo.SelectedItem != null)
+            {
+                this.ComPort = ComPortCombo.SelectedItem.ToString();
+            }
+        }
+
+        private void CancelBtn_Click(object sender, EventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Managed components are released only when disposing is true; the base form is disposed
+        /// in both cases.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                try
+                {
+                    DisposeComponents();
+                }
+                finally
+                {
+                    base.Dispose(true);
+                }
+            }
+            else
+            {
+                base.Dispose(false);
+            }
+        }
+    }
+}

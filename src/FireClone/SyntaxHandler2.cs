@@ -1,0 +1,4 @@
+namespace FireClone
+{
+	internal delegate int SyntaxHandler(byte[] buff);
+}
