@@ -118,7 +118,10 @@ int main(int argc, char **argv)
         ans[2] = !ok;
         ans[3 + len] = sum(ans, 3 + len);
         write(fd, ans, len + 4);
-        printf("%-16s 0x%04X %3d %s\n", name, address, count, ok ? "done" : "refused");
+        if (req[0] == START_PC_SESSION || req[0] == RESET)
+            printf("%-16s %s\n", name, ok ? "done" : "refused");
+        else
+            printf("%-16s 0x%04X %3d %s\n", name, address, count, ok ? "done" : "refused");
     }
     return 0;
 }

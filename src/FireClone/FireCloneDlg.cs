@@ -48,14 +48,14 @@ namespace FireClone
 
 			string appPath = Path.GetDirectoryName(Application.ExecutablePath);
 
-			string fileName = appPath + @"\Read.gif";
+			string fileName = Path.Combine(appPath, "Read.gif");
 			if(File.Exists(fileName))
 			{
 				ReadBtn.Image = Image.FromFile(fileName);
 				ReadBtn.ImageAlign = ContentAlignment.MiddleRight;
 			}
 
-			fileName = appPath + @"\Write.gif";
+			fileName = Path.Combine(appPath, "Write.gif");
 			if (File.Exists(fileName))
 			{
 				WriteBtn.Image = Image.FromFile(fileName);
