@@ -44,8 +44,7 @@ namespace FireClone
         /// </summary>
         public int IsExpander()
         {
-            if (Transact(CommandType.READ_RAM, new byte[] { ModuleTypeAddress >> 8, ModuleTypeAddress & 0xFF, 1 },
-                    buff => buff[1] == 1 ? 0 : 1) != 0)
+            if (Read(CommandType.READ_RAM, ModuleTypeAddress, 1) != 0)
                 return 1;
             return m_Answer[3] == ExpanderType ? 0 : 1;
         }
@@ -70,8 +69,7 @@ namespace FireClone
 
         public int ReadRom(ushort address, byte count)
         {
-            return Transact(CommandType.READ_ROM, new byte[] { (byte)(address >> 8), (byte)address, count },
-                buff => buff[1] == count ? 0 : 1);
+            return Read(CommandType.READ_ROM, address, count);
         }
 
         /// <summary>
@@ -159,6 +157,15 @@ namespace FireClone
             if (answer[2] != 0)
                 return answer[2];
             return check(answer);
+        }
+
+        /// <summary>
+        /// A READ_RAM or READ_ROM request, whose answer must carry count bytes.
+        /// </summary>
+        private int Read(CommandType command, ushort address, byte count)
+        {
+            return Transact(command, new byte[] { (byte)(address >> 8), (byte)address, count },
+                buff => buff[1] == count ? 0 : 1);
         }
 
         private void ReadFully(byte[] buffer, int offset, int count)
