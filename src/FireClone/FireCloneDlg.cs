@@ -67,7 +67,14 @@ namespace FireClone
 			{
 				BinaryFormatter bFormat = new BinaryFormatter();   
 				FileStream inFile = File.OpenRead("FireClone.bin");
-				fc=(FireCloneConfig)bFormat.Deserialize(inFile);
+				try
+				{
+					fc=(FireCloneConfig)bFormat.Deserialize(inFile);
+				}
+				catch (Exception)
+				{
+					// A settings file that cannot be read leaves the defaults.
+				}
 				inFile.Close();
 			}
 
@@ -407,12 +414,24 @@ namespace FireClone
 			// Create an instance of the BinaryFormatter class.
 			bFormat = new BinaryFormatter();
 
-			// Open file for writing.
-			outFile = File.Create(ImageFileName);
-
-			// Serialize memory image and write to file.
-			bFormat.Serialize(outFile, mi);
-			outFile.Close(); 
+			try
+			{
+				// Open file for writing.
+				using (outFile = File.Create(ImageFileName))
+				{
+					// Serialize memory image and write to file.
+					bFormat.Serialize(outFile, mi);
+				}
+			}
+			catch (Exception)
+			{
+				Close();
+				message = "Write File Error!!!";
+				caption = "ERROR";
+				MessageBox.Show(this, message, caption, buttons);
+				LogEditBox.AppendText(message);
+				return;
+			}
  
  			Close();
 			message = "End of copy.";
@@ -496,13 +515,27 @@ namespace FireClone
 
 			mi = new MemoryImage();
 
-			// Create an instance of the BinaryFormatter class.
+			// Create an instance of the BinaryFormatter class that makes only the types of an image.
 			bFormat = new BinaryFormatter();
+			bFormat.Binder = new MemoryImageBinder();
 
-			// Deserialize memory image from file.  
-			inFile = File.OpenRead(ImageFileName);
-			mi = (MemoryImage)bFormat.Deserialize(inFile);
-			inFile.Close();
+			try
+			{
+				// Deserialize memory image from file.  
+				using (inFile = File.OpenRead(ImageFileName))
+				{
+					mi = (MemoryImage)bFormat.Deserialize(inFile);
+				}
+			}
+			catch (Exception)
+			{
+				Close();
+				message = "Read File Error!!!";
+				caption = "ERROR";
+				MessageBox.Show(this, message, caption, buttons);
+				LogEditBox.AppendText(message);
+				return;
+			}
 
 			LogEditBox.AppendText("Image File Read!!!");
 			LogEditBox.AppendText("\r\n");

@@ -5,7 +5,8 @@ using Xunit;
 namespace FireClone.Tests
 {
     /// <summary>
-    /// The Settings job: the saved port comes back selected and OK hands it back.
+    /// The Settings job: the saved port comes back selected and OK hands it back; a settings file
+    /// that cannot be read leaves the defaults.
     /// </summary>
     public class SettingsDlgTests
     {
@@ -35,6 +36,21 @@ namespace FireClone.Tests
             {
                 foreach (string port in ports)
                     File.Delete(port);
+            }
+        }
+
+        [Fact]
+        public void ACorruptSettingsFileStillLetsTheProgramStart()
+        {
+            File.WriteAllText("FireClone.bin", "not settings");
+            try
+            {
+                using (var dlg = new FireCloneDlg())
+                    dlg.Show();
+            }
+            finally
+            {
+                File.Delete("FireClone.bin");
             }
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Xunit;
 
@@ -41,7 +42,7 @@ namespace FireClone.Tests
                 using (FileStream outFile = File.Create(fcl))
                     new BinaryFormatter().Serialize(outFile, mi);
                 using (FileStream inFile = File.OpenRead(fcl))
-                    mi = (MemoryImage)new BinaryFormatter().Deserialize(inFile);
+                    mi = (MemoryImage)new BinaryFormatter { Binder = new MemoryImageBinder() }.Deserialize(inFile);
 
                 Assert.Equal(128, mi.Size);
                 for (int i = 0; i < mi.Size; i++)
@@ -51,6 +52,16 @@ namespace FireClone.Tests
                     Assert.Equal(memory.Skip(64 * i).Take(64), row.GetBuffer().Take(row.DataLength));
                 }
             }
+        }
+
+        [Fact]
+        public void AFileThatIsNotAnImageIsRefused()
+        {
+            // The settings file, picked as an image through "All files".
+            var settings = new MemoryStream();
+            new BinaryFormatter().Serialize(settings, new FireCloneConfig());
+            settings.Position = 0;
+            Assert.Throws<SerializationException>(() => new BinaryFormatter { Binder = new MemoryImageBinder() }.Deserialize(settings));
         }
 
         [Fact]
