@@ -6,7 +6,7 @@ namespace FireClone.Tests
 {
     /// <summary>
     /// The Settings job: the saved port comes back selected and OK hands it back; a settings file
-    /// that cannot be read leaves the defaults.
+    /// that cannot be read still lets the program start.
     /// </summary>
     public class SettingsDlgTests
     {
