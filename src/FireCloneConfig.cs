@@ -22,8 +22,7 @@ public class FireCloneConfig
     {
         get
         {
-            string tmpSerialPortName = this.m_sSerialPortName;
-            return tmpSerialPortName;
+            return this.m_sSerialPortName;
         }
         set
         {
@@ -35,8 +34,7 @@ public class FireCloneConfig
     {
         get
         {
-            int tmpDebugLevel = this.m_iDebugLevel;
-            return tmpDebugLevel;
+            return this.m_iDebugLevel;
         }
         set
         {

@@ -99,8 +99,7 @@ namespace FireClone
         {
             get
             {
-                int temp1 = this.m_iSize;
-                return temp1;
+                return this.m_iSize;
             }
         }
     }

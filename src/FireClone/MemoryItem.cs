@@ -28,8 +28,7 @@ namespace FireClone
         {
             get
             {
-                int temp1 = this.m_iAddress;
-                return temp1;
+                return this.m_iAddress;
             }
             set
             {
@@ -41,8 +40,7 @@ namespace FireClone
         {
             get
             {
-                int temp1 = this.m_iDataLength;
-                return temp1;
+                return this.m_iDataLength;
             }
             set
             {
@@ -63,8 +61,7 @@ namespace FireClone
         /// </summary>
         public byte[] GetBuffer()
         {
-            byte[] temp2 = m_ucData;
-            return temp2;
+            return m_ucData;
         }
     }
 }
