@@ -47,11 +47,7 @@ namespace FireClone
         {
             if (this.components != null)
             {
-                System.IDisposable temp1 = this.components;
-                if (temp1 != null)
-                {
-                    temp1.Dispose();
-                }
+                this.components.Dispose();
             }
         }
 
@@ -66,32 +62,26 @@ namespace FireClone
             // label1
             // 
             this.label1.AutoSize = true;
-            System.Drawing.Point temp12 = new System.Drawing.Point(54, 51);
-            this.label1.Location = temp12;
+            this.label1.Location = new System.Drawing.Point(54, 51);
             this.label1.Name = "label1";
-            System.Drawing.Size temp13 = new System.Drawing.Size(50, 13);
-            this.label1.Size = temp13;
+            this.label1.Size = new System.Drawing.Size(50, 13);
             this.label1.TabIndex = 0;
             this.label1.Text = "ComPort:";
             // 
             // ComPortCombo
             // 
             this.ComPortCombo.FormattingEnabled = true;
-            System.Drawing.Point temp14 = new System.Drawing.Point(110, 48);
-            this.ComPortCombo.Location = temp14;
+            this.ComPortCombo.Location = new System.Drawing.Point(110, 48);
             this.ComPortCombo.Name = "ComPortCombo";
-            System.Drawing.Size temp15 = new System.Drawing.Size(108, 21);
-            this.ComPortCombo.Size = temp15;
+            this.ComPortCombo.Size = new System.Drawing.Size(108, 21);
             this.ComPortCombo.TabIndex = 1;
             // 
             // OkBtn
             // 
             this.OkBtn.DialogResult = System.Windows.Forms.DialogResult.OK;
-            System.Drawing.Point temp16 = new System.Drawing.Point(98, 159);
-            this.OkBtn.Location = temp16;
+            this.OkBtn.Location = new System.Drawing.Point(98, 159);
             this.OkBtn.Name = "OkBtn";
-            System.Drawing.Size temp17 = new System.Drawing.Size(75, 23);
-            this.OkBtn.Size = temp17;
+            this.OkBtn.Size = new System.Drawing.Size(75, 23);
             this.OkBtn.TabIndex = 2;
             this.OkBtn.Text = "Ok";
             this.OkBtn.UseVisualStyleBackColor = true;
@@ -100,11 +90,9 @@ namespace FireClone
             // CancelBtn
             // 
             this.CancelBtn.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            System.Drawing.Point temp18 = new System.Drawing.Point(231, 159);
-            this.CancelBtn.Location = temp18;
+            this.CancelBtn.Location = new System.Drawing.Point(231, 159);
             this.CancelBtn.Name = "CancelBtn";
-            System.Drawing.Size temp19 = new System.Drawing.Size(75, 23);
-            this.CancelBtn.Size = temp19;
+            this.CancelBtn.Size = new System.Drawing.Size(75, 23);
             this.CancelBtn.TabIndex = 3;
             this.CancelBtn.Text = "Cancel";
             this.CancelBtn.UseVisualStyleBackColor = true;
@@ -113,12 +101,10 @@ namespace FireClone
             // SettingsDlg
             // 
             this.AcceptButton = this.OkBtn;
-            System.Drawing.SizeF temp20 = new System.Drawing.SizeF(6f, 13f);
-            this.AutoScaleDimensions = temp20;
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.CancelButton = this.CancelBtn;
-            System.Drawing.Size temp21 = new System.Drawing.Size(404, 201);
-            this.ClientSize = temp21;
+            this.ClientSize = new System.Drawing.Size(404, 201);
             this.Controls.Add(this.CancelBtn);
             this.Controls.Add(this.OkBtn);
             this.Controls.Add(this.ComPortCombo);
