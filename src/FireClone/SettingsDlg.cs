@@ -26,17 +26,17 @@ namespace FireClone
         {
             // If building the form or filling the list throws, the half-built form is disposed
             // before the exception leaves.
-            bool flag = false;
+            bool built = false;
             try
             {
                 this.InitializeComponent();
                 this.fc = passed_fc;
                 this.PopulateComList();
-                flag = true;
+                built = true;
             }
             finally
             {
-                if (!flag)
+                if (!built)
                 {
                     this.Dispose(true);
                 }
@@ -122,9 +122,9 @@ namespace FireClone
         private void PopulateComList()
         {
             int index;
-            string str1;
+            string portName;
             string[] portnames = null;
-            int i = 0;
+            int selectedIndex = 0;
             try
             {
                 // If the port list cannot be read, the combo stays empty and nothing is selected.
@@ -136,19 +136,19 @@ namespace FireClone
             }
             for (index = 0; index < portnames.Length; index++)
             {
-                str1 = portnames[index];
-                this.ComPortCombo.Items.Add(str1);
+                portName = portnames[index];
+                this.ComPortCombo.Items.Add(portName);
                 // Selects the saved port if present; otherwise the first listed port is selected,
-                // since i starts at 0.
-                if (str1 == this.fc.SerialPortName)
+                // since selectedIndex starts at 0.
+                if (portName == this.fc.SerialPortName)
                 {
-                    i = this.ComPortCombo.Items.Count - 1;
+                    selectedIndex = this.ComPortCombo.Items.Count - 1;
                 }
             }
             // Setting SelectedIndex on an empty list would throw.
             if (this.ComPortCombo.Items.Count > 0)
             {
-                this.ComPortCombo.SelectedIndex = i;
+                this.ComPortCombo.SelectedIndex = selectedIndex;
             }
         }
 
