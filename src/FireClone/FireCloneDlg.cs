@@ -42,9 +42,9 @@ namespace FireClone
 		{
 			InitializeComponent();
 
-			Assembly  fClone = System.Reflection.Assembly.GetExecutingAssembly();
-			Version depAppsAssemblyVersion = fClone.GetName().Version;
-			Text = String.Format("FireClone Rel: {0}.{1}", (depAppsAssemblyVersion.Major.ToString()), (depAppsAssemblyVersion.Minor.ToString()));
+			Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
+			Version version = assembly.GetName().Version;
+			Text = String.Format("FireClone Rel: {0}.{1}", version.Major, version.Minor);
 
 			string appPath = Path.GetDirectoryName(Application.ExecutablePath);
 
