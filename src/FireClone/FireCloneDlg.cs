@@ -257,8 +257,7 @@ namespace FireClone
 
 		private void  UpdateLogEditBox ()
 		{
-			string message = null;
-			message = "";
+			string message = "";
   			switch (st.GetCommand())
   			{
   				case CommandType.READ_RAM:            message = "READ_RAM";                             break;
@@ -714,8 +713,6 @@ namespace FireClone
 			string message = null; 
 			BinaryFormatter bFormat = null;
 			out_file = null;
-			message = null;
-			caption = null;
 
 			settingsDlg = new SettingsDlg(fc);
 
